@@ -1,15 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// One shake contribution, fading linearly from strength to zero over duration after startTime.
-/// </summary>
-public struct CameraKick
-{
-    public float strength;
-    public float duration;
-    public float startTime;
-}
-
 public class CameraShake : MonoBehaviour
 {
     private static CameraShake s_instance;

@@ -617,7 +617,7 @@ public class Scene : MonoBehaviour {
 			GUI.Label(hOffset.Add(m_statsPillboxesValue), scoringActual.ToString(), "Stats");
 			
 			// airstrikes
-			scoringActual = Mathf.Min(blueTeamCasualties[(int)UnitType.Airstrike] + redTeamCasualties[(int)UnitType.Airstrike], scoringTotal);
+			scoringActual = Mathf.Min(blueTeamCasualties[(int)UnitType.AirStrike] + redTeamCasualties[(int)UnitType.AirStrike], scoringTotal);
 			GUI.Label(hOffset.Add(m_statsAirstrikesLabel), "Airstrikes Launched", "Stats");
 			GUI.Label(hOffset.Add(m_statsAirstrikesValue), scoringActual.ToString(), "Stats");
 			

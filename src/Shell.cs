@@ -1,19 +1,5 @@
 using UnityEngine;
 
-public enum ShellState
-{
-	None,
-	Intro,
-	Title,
-	Tutorial,
-	Options,
-	About,
-	Credits,
-	StageSelect,
-	Loading,
-	Playing
-}
-
 public class Shell : MonoBehaviour
 {
 	protected Settings m_settings;

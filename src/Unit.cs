@@ -11,7 +11,7 @@ public class Unit : MonoBehaviour
 	protected bool			m_hasStarted					= false;
 	
 	// identification
-	public UnitType			m_type							= UnitType.None;
+	public UnitType			m_type							= UnitType.Undefined;
 	public string			m_description					= null;
 	
 	// flight?
@@ -151,7 +151,7 @@ public class Unit : MonoBehaviour
 
 		m_initialHealth		= m_health;
 		
-		if (m_type == UnitType.None)
+		if (m_type == UnitType.Undefined)
 		{
 			Debug.LogError(name+" unit type isn't set");
 		}
