@@ -71,7 +71,7 @@ public class ObjectManager : MonoBehaviour
 			}
 
 			// At least one entry is handled per frame, even when the limit is zero or below.
-			while(m_preallocatedThisFrame < m_preallocateMaxPerFrame)
+			do
 			{
 				PreallocateEntry entry = m_preallocateList[m_preallocateCursor++];
 				
@@ -93,6 +93,7 @@ public class ObjectManager : MonoBehaviour
 			
 				if(m_preallocateCursor >= m_preallocateList.Length) break;
 			}
+			while(m_preallocatedThisFrame < m_preallocateMaxPerFrame);
 		}
 	}
 	

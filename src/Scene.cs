@@ -29,7 +29,7 @@ public class Scene : MonoBehaviour {
 	
 	// game state management
 	protected float m_gameStartTime;									// time that the game was started
-	protected GameState m_gameState = GameState.Preallocate;			// current state of game engine
+	protected GameState m_gameState = GameState.None;					// current state of game engine
 	protected GameState m_nextGameState = GameState.None;				// used when needing to transition with gameplay elements onscreen
 	protected float m_gameStateChangeTime = 0f;							// used for state and transition timers
 	protected float m_gameStatePresence = 0f;							// [0,1] used for sliding in all elements
@@ -56,7 +56,7 @@ public class Scene : MonoBehaviour {
 	public Unit [] m_powers;											// list of powers from the editor
 	protected int [] m_powerScores; 									// adjust each powers's chance of being fronted
 	public int m_powerInterval = 10;									// minimum which powers are eligible to be fronted
-	protected int m_turnsSinceLastPower = -1;							// moderates how often a power will be fronted
+	protected int m_turnsSinceLastPower = 0;							// moderates how often a power will be fronted
 
 	// headquarters support
 	public Unit m_headquartersPrefab;	// object placed at initialization
