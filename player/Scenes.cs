@@ -388,13 +388,13 @@ public static class Scenes
 		scoreEvent.m_maxPause = 1.5f;
 
 		// Weapons: straight, homing, arced with splash, and the air strike's bomb
-		Weapon bullet = MakeWeapon("Bullet", prefabs, 10, Damage(25, 6, 10, 8, 2), sparks);
+		Weapon bullet = MakeWeapon("Bullet", prefabs, 10, Damage(25, 6, 10, 8, 1), sparks);
 		Weapon cannon = MakeWeapon("Cannon Shell", prefabs, 8, Damage(30, 20, 15, 10, 0), explosion.gameObject);
-		Weapon missile = MakeWeapon("Missile", prefabs, 5, Damage(20, 30, 20, 15, 3), explosion.gameObject);
+		Weapon missile = MakeWeapon("Missile", prefabs, 5, Damage(20, 30, 20, 15, 1), explosion.gameObject);
 		missile.m_homing = true;
 		missile.m_orientToVelocity = true;
 		missile.m_accelDelay = 0.3f;
-		Weapon shell = MakeWeapon("Tank Shell", prefabs, 4, Damage(40, 25, 0, 20, 4), explosion.gameObject);
+		Weapon shell = MakeWeapon("Tank Shell", prefabs, 4, Damage(40, 25, 0, 20, 2), explosion.gameObject);
 		shell.m_arcHeight = 0.3f;
 		shell.m_splashRadius = 0.8f;
 		shell.m_shakeStrength = 0.3f;
@@ -430,7 +430,7 @@ public static class Scenes
 
 		// Headquarters, with the nuke on its silo
 		Unit headquarters = MakeUnit("Headquarters", prefabs, UnitType.Headquarters, 1.5f, 1000, string.Empty);
-		Shooter(headquarters, cannon, 4, 0.5f, "Cannon");
+		Shooter(headquarters, cannon, 4, 1, "Cannon");
 		headquarters.m_shootForwardOnly = true;
 		headquarters.m_facingByTeam = true;
 		headquarters.m_debris = DebrisOf(chunk, 6);
@@ -563,7 +563,7 @@ public static class Scenes
 		{
 			Pool(headquarters, 2), Pool(barracks, 4), Pool(factory, 4), Pool(helipad, 4), Pool(pillbox, 4),
 			Pool(airStrike, 2), Pool(weaponUpgrade, 2), Pool(armorUpgrade, 2), Pool(productionUpgrade, 2),
-			Pool(rifleman, 30), Pool(tank, 12), Pool(chopper, 10), Pool(hat, 30), Pool(chunk, 40),
+			Pool(rifleman, 40), Pool(tank, 20), Pool(chopper, 16), Pool(hat, 40), Pool(chunk, 40),
 			Pool(bullet, 30), Pool(cannon, 6), Pool(missile, 15), Pool(shell, 15), Pool(bomb, 2),
 			Pool(explosion, 20), Pool(sparks.transform, 20), Pool(scoreEvent, 20)
 		};
