@@ -388,18 +388,18 @@ public static class Scenes
 		scoreEvent.m_maxPause = 1.5f;
 
 		// Weapons: straight, homing, arced with splash, and the air strike's bomb
-		Weapon bullet = MakeWeapon("Bullet", prefabs, 10, Damage(25, 6, 10, 8, 1), sparks);
-		Weapon cannon = MakeWeapon("Cannon Shell", prefabs, 8, Damage(30, 20, 15, 10, 0), explosion.gameObject);
-		Weapon missile = MakeWeapon("Missile", prefabs, 5, Damage(20, 30, 20, 15, 1), explosion.gameObject);
+		Weapon bullet = MakeWeapon("Bullet", prefabs, 10, Damage(25, 6, 10, 8, 0.5f), sparks);
+		Weapon cannon = MakeWeapon("Cannon Shell", prefabs, 8, Damage(50, 40, 30, 20, 0), explosion.gameObject);
+		Weapon missile = MakeWeapon("Missile", prefabs, 5, Damage(20, 30, 20, 15, 0.5f), explosion.gameObject);
 		missile.m_homing = true;
 		missile.m_orientToVelocity = true;
 		missile.m_accelDelay = 0.3f;
-		Weapon shell = MakeWeapon("Tank Shell", prefabs, 4, Damage(40, 25, 0, 20, 2), explosion.gameObject);
+		Weapon shell = MakeWeapon("Tank Shell", prefabs, 4, Damage(40, 25, 0, 20, 0.5f), explosion.gameObject);
 		shell.m_arcHeight = 0.3f;
 		shell.m_splashRadius = 0.8f;
 		shell.m_shakeStrength = 0.3f;
 		shell.m_shakeDuration = 0.2f;
-		Weapon bomb = MakeWeapon("Bomb", prefabs, 6, Damage(60, 60, 60, 60, 5), explosion.gameObject);
+		Weapon bomb = MakeWeapon("Bomb", prefabs, 6, Damage(60, 60, 60, 60, 2), explosion.gameObject);
 		bomb.m_damage.AirStrike = 100;
 		bomb.m_splashRadius = 2;
 		bomb.m_friendlyFire = true;
@@ -407,13 +407,13 @@ public static class Scenes
 		bomb.m_shakeDuration = 0.5f;
 
 		// Units
-		Unit rifleman = MakeUnit("Rifleman", prefabs, UnitType.Rifleman, 0.6f, 50, string.Empty);
+		Unit rifleman = MakeUnit("Rifleman", prefabs, UnitType.Rifleman, 0.6f, 100, string.Empty);
 		Mover(rifleman, 1, 0.4f, false);
 		Shooter(rifleman, bullet, 2.5f, 1.5f, "Rifle");
 		rifleman.m_hasHat = true;
 		rifleman.m_deathFX = sparks;
 		rifleman.m_deathSound = "Scream";
-		Unit tank = MakeUnit("Tank", prefabs, UnitType.Tank, 0.9f, 100, string.Empty);
+		Unit tank = MakeUnit("Tank", prefabs, UnitType.Tank, 0.9f, 200, string.Empty);
 		Mover(tank, 0.6f, 0.8f, false);
 		Shooter(tank, shell, 3.5f, 0.7f, "Cannon");
 		tank.m_debris = DebrisOf(chunk, 3);
@@ -422,7 +422,7 @@ public static class Scenes
 		tank.m_deathShakeDuration = 0.3f;
 		GameObject shadow = Quad("Shadow", tank.transform);
 		Add<SpriteShadow>(shadow);
-		Unit chopper = MakeUnit("Chopper", prefabs, UnitType.Chopper, 0.9f, 100, string.Empty);
+		Unit chopper = MakeUnit("Chopper", prefabs, UnitType.Chopper, 0.9f, 200, string.Empty);
 		Mover(chopper, 1.2f, 0.8f, true);
 		Shooter(chopper, missile, 3, 1, "Missile");
 		chopper.m_debris = DebrisOf(chunk, 2);
@@ -430,7 +430,7 @@ public static class Scenes
 
 		// Headquarters, with the nuke on its silo
 		Unit headquarters = MakeUnit("Headquarters", prefabs, UnitType.Headquarters, 1.5f, 1000, string.Empty);
-		Shooter(headquarters, cannon, 4, 1, "Cannon");
+		Shooter(headquarters, cannon, 4.5f, 2, "Cannon");
 		headquarters.m_shootForwardOnly = true;
 		headquarters.m_facingByTeam = true;
 		headquarters.m_debris = DebrisOf(chunk, 6);
@@ -441,12 +441,12 @@ public static class Scenes
 		GameObject nukeObject = Sprite("Nuke", headquarters.transform, 0.6f, "Idle");
 		nukeObject.transform.localPosition = new Vector3(0, 0.3f, 0);
 		Nuke nuke = Add<Nuke>(nukeObject);
-		nuke.m_launchAccel = 6;
-		nuke.m_targetAccel = 12;
+		nuke.m_launchAccel = 4;
+		nuke.m_targetAccel = 20;
 		nuke.m_targetDelay = 1;
-		nuke.m_maxSpeed = 8;
+		nuke.m_maxSpeed = 3;
 		nuke.m_damage = Damage(1000, 1000, 1000, 1000, 1000);
-		nuke.m_detonateDistance = 0.5f;
+		nuke.m_detonateDistance = 1;
 		nuke.m_impactFX = flash.gameObject;
 		nuke.m_impactForce = 8;
 		nuke.m_directionalImpact = true;
@@ -459,15 +459,15 @@ public static class Scenes
 		trailEmitter.maxEnergy = 1;
 
 		// Buildings and powers
-		Unit barracks = MakeUnit("Barracks", prefabs, UnitType.Barracks, 1, 200, "Barracks: trains riflemen, and a tank every fourth");
+		Unit barracks = MakeUnit("Barracks", prefabs, UnitType.Barracks, 1, 300, "Barracks: trains riflemen, and a tank every fourth");
 		Builder(barracks, rifleman, 4);
 		barracks.m_buildSpecialUnit = tank;
 		barracks.m_buildSpecialEveryNth = 4;
-		Unit factory = MakeUnit("Factory", prefabs, UnitType.Factory, 1.2f, 200, "Factory: builds tanks");
+		Unit factory = MakeUnit("Factory", prefabs, UnitType.Factory, 1.2f, 300, "Factory: builds tanks");
 		Builder(factory, tank, 6);
-		Unit helipad = MakeUnit("Helipad", prefabs, UnitType.Helipad, 1, 200, "Helipad: launches choppers");
+		Unit helipad = MakeUnit("Helipad", prefabs, UnitType.Helipad, 1, 300, "Helipad: launches choppers");
 		Builder(helipad, chopper, 7);
-		Unit pillbox = MakeUnit("Pillbox", prefabs, UnitType.Pillbox, 0.8f, 200, "Pillbox: guards the ground around it");
+		Unit pillbox = MakeUnit("Pillbox", prefabs, UnitType.Pillbox, 0.8f, 300, "Pillbox: guards the ground around it");
 		Shooter(pillbox, bullet, 3.5f, 2, "Rifle");
 		Unit airStrike = MakeUnit("Air Strike", prefabs, UnitType.AirStrike, 0.8f, 0, "Air Strike: bombs everything around the marker");
 		airStrike.m_deathCleanupDelay = 0.5f;
