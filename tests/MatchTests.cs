@@ -211,8 +211,8 @@ public class MatchTests : Play
 		Assert.Equal(tank.m_debris[0].count, Sprites("Debris").Count);
 		Assert.Contains(Host.Objects(), go => go.name.StartsWith("Sparks") && go.GetComponent<ParticleEmitter>().emit);
 		Assert.Contains(Sprites("Explosion"), go => go.GetComponent<SpriteEffect>().enabled);
-		Assert.Contains("+50", Popups());
-		Assert.Contains("+100", Popups());
+		Assert.Contains("+" + rifleman.m_scoreValue, Popups());
+		Assert.Contains("+" + tank.m_scoreValue, Popups());
 		Assert.Contains("Explosion", Host.Sounds());
 		Wait(0.2f);
 		Assert.NotEqual(hatY, hat.transform.position.y);
