@@ -6,21 +6,6 @@ using Xunit;
 /// <summary>The match: jobs 7 to 11, and the rules they rest on.</summary>
 public class MatchTests : Play
 {
-	static Unit Spawn(Unit prefab, float x, float y, int team)
-	{
-		Unit unit = (Unit)ObjectManager.InstantiateObject(prefab, new Vector3(x, y, 0), Quaternion.identity).GetComponent(typeof(Unit));
-		unit.SetTeam(Scene.GetInstance().GetTeams()[team]);
-		return unit;
-	}
-
-	static Unit Prefab(UnitType type)
-	{
-		Scene scene = Scene.GetInstance();
-		Unit barracks = scene.m_buildings[0];
-		Unit[] all = scene.m_buildings.Concat(scene.m_powers).Concat(new Unit[] { barracks.m_buildUnit, barracks.m_buildSpecialUnit, scene.m_buildings[2].m_buildUnit }).ToArray();
-		return all.First(unit => unit.m_type == type);
-	}
-
 	[Fact]
 	public void LoadingPreallocatesOverSeveralFramesThenPlaysWithOneHeadquartersPerTeam()
 	{

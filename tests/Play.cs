@@ -87,6 +87,23 @@ public abstract class Play : IDisposable
 		return Scene.GetInstance();
 	}
 
+	/// <summary>A unit from its pool, placed for a team as the Scene places buildings.</summary>
+	protected static Unit Spawn(Unit prefab, float x, float y, int team)
+	{
+		Unit unit = (Unit)ObjectManager.InstantiateObject(prefab, new Vector3(x, y, 0), Quaternion.identity).GetComponent(typeof(Unit));
+		unit.SetTeam(Scene.GetInstance().GetTeams()[team]);
+		return unit;
+	}
+
+	/// <summary>The prefab of a unit type, from the Scene's lists and what they build.</summary>
+	protected static Unit Prefab(UnitType type)
+	{
+		Scene scene = Scene.GetInstance();
+		Unit barracks = scene.m_buildings[0];
+		Unit[] all = scene.m_buildings.Concat(scene.m_powers).Concat(new Unit[] { barracks.m_buildUnit, barracks.m_buildSpecialUnit, scene.m_buildings[2].m_buildUnit }).ToArray();
+		return all.First(unit => unit.m_type == type);
+	}
+
 	/// <summary>A screen point on the field, in the left (team 0) or right half.</summary>
 	protected static void ClickField(bool left, float y = 400)
 	{
