@@ -7,8 +7,8 @@ using System.IO;
 namespace UnityEngine
 {
 	public enum RuntimePlatform { WindowsPlayer, IPhonePlayer }
-	public enum KeyCode { None, Return, Escape }
-	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+	public enum KeyCode { Return, Escape }
+	public enum TouchPhase { Began, Moved, Ended, Canceled }
 
 	public static class Time
 	{

@@ -7,8 +7,8 @@ using System.Runtime.ExceptionServices;
 
 namespace UnityEngine
 {
-	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-	public enum Space { World, Self }
+	public enum SendMessageOptions { DontRequireReceiver }
+	public enum Space { Self }
 
 	public class Object
 	{
@@ -88,10 +88,7 @@ namespace UnityEngine
 			Host.s_objects.Add(this);
 		}
 
-		public GameObject() : this("New Game Object") { }
-
 		public Transform transform { get { return m_transform; } }
-		public bool activeSelf { get { return m_activeSelf; } }
 		public bool activeInHierarchy { get { return m_activeSelf && (m_transform.parent == null || m_transform.parent.gameObject.activeInHierarchy); } }
 
 		// Only flags the object; prefabs sit under an inactive holder and never wake.
@@ -141,13 +138,12 @@ namespace UnityEngine
 				Collect(child.gameObject, found);
 		}
 
-		public void SendMessage(string methodName, SendMessageOptions options) { Send(methodName, null, false, options); }
-		public void SendMessage(string methodName, object value, SendMessageOptions options) { Send(methodName, value, true, options); }
+		public void SendMessage(string methodName, SendMessageOptions options) { Send(methodName, null, false); }
+		public void SendMessage(string methodName, object value, SendMessageOptions options) { Send(methodName, value, true); }
 
 		// Calls the method, public or not, on every script of the object.
-		void Send(string methodName, object value, bool hasValue, SendMessageOptions options)
+		void Send(string methodName, object value, bool hasValue)
 		{
-			bool received = false;
 			foreach (Component c in m_components.ToArray())
 			{
 				if (!(c is MonoBehaviour))
@@ -155,7 +151,6 @@ namespace UnityEngine
 				MethodInfo method = Host.FindMethod(c.GetType(), methodName, hasValue ? 1 : 0) ?? Host.FindMethod(c.GetType(), methodName, 0);
 				if (method == null)
 					continue;
-				received = true;
 				try
 				{
 					method.Invoke(c, method.GetParameters().Length == 1 ? new object[] { value } : null);
@@ -165,8 +160,6 @@ namespace UnityEngine
 					ExceptionDispatchInfo.Capture(e.InnerException).Throw();
 				}
 			}
-			if (!received && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("SendMessage " + methodName + " has no receiver!");
 		}
 
 		public static GameObject FindWithTag(string tag)
@@ -229,10 +222,10 @@ namespace UnityEngine
 		internal List<Transform> m_children = new List<Transform>();
 
 		public Vector3 localPosition { get { return m_localPosition; } set { m_localPosition = value; } }
-		public Quaternion localRotation { get { return m_localRotation; } set { m_localRotation = value; } }
+		internal Quaternion localRotation { get { return m_localRotation; } set { m_localRotation = value; } }
 		public Vector3 localScale { get { return m_localScale; } set { m_localScale = value; } }
 
-		public Vector3 lossyScale
+		internal Vector3 lossyScale
 		{
 			get { return m_parent == null ? m_localScale : Vector3.Scale(m_parent.lossyScale, m_localScale); }
 		}
@@ -289,11 +282,7 @@ namespace UnityEngine
 
 		public void Rotate(Vector3 eulerAngles, Space relativeTo)
 		{
-			Quaternion turn = Quaternion.Euler(eulerAngles);
-			if (relativeTo == Space.Self)
-				m_localRotation = m_localRotation * turn;
-			else
-				rotation = turn * rotation;
+			m_localRotation = m_localRotation * Quaternion.Euler(eulerAngles);
 		}
 	}
 }
