@@ -1,3 +1,4 @@
+// The host's part that Unity's player would do (Unity is not on these machines): the start.
 using System;
 using System.Globalization;
 using System.Text;
