@@ -1,5 +1,4 @@
 // The host's part that Unity's editor would do: the scenes and prefabs, built in code with placeholder art.
-using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
