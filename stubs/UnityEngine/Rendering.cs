@@ -110,16 +110,15 @@ namespace UnityEngine
 		public string text = string.Empty;
 	}
 
-	/// <summary>Particles are not simulated; the emitter keeps whether it emits and how many it holds.</summary>
+	/// <summary>Particles are not simulated (nothing renders them); the emitter keeps whether it emits.</summary>
 	public class ParticleEmitter : Component
 	{
 		public bool emit = true;
 		public bool enabled = true;
 		public float maxEnergy;
-		internal int m_particles;
 
-		public void Emit() { m_particles++; }
-		public void ClearParticles() { m_particles = 0; }
+		public void Emit() { }
+		public void ClearParticles() { }
 	}
 
 	public static class AudioListener
