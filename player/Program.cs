@@ -15,6 +15,8 @@ public static class Program
 		Host.Editor = Array.IndexOf(args, "--editor") >= 0;
 		Host.IPhone = Array.IndexOf(args, "--iphone") >= 0;
 		Scenes.Register();
+		if (Array.IndexOf(args, "--stage-select") >= 0)
+			Host.Register("Shell", () => Scenes.BuildShell(ShellState.StageSelect));
 		Host.LoadLevel("Shell");
 
 		string line;

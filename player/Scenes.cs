@@ -565,7 +565,7 @@ public static class Scenes
 			Pool(airStrike, 2), Pool(weaponUpgrade, 2), Pool(armorUpgrade, 2), Pool(productionUpgrade, 2),
 			Pool(rifleman, 40), Pool(tank, 20), Pool(chopper, 16), Pool(hat, 40), Pool(chunk, 40),
 			Pool(bullet, 30), Pool(cannon, 6), Pool(missile, 15), Pool(shell, 15), Pool(bomb, 2),
-			Pool(explosion, 20), Pool(sparks.transform, 20), Pool(scoreEvent, 20)
+			Pool(explosion, 20), Pool(flash, 2), Pool(sparks.transform, 20), Pool(scoreEvent, 20)
 		};
 
 		Add<InputDevice>(Make("Input", null)).m_guiSkin = s_skin;
