@@ -155,11 +155,11 @@ public class CameraShake : MonoBehaviour
         }
     }
 
-    /// <summary>
-    /// s_instance is assigned only in AddKick, so AddKick must have run before this is called.
-    /// </summary>
     public static void Enable(bool tf)
     {
+        if (s_instance == null)
+            s_instance = (CameraShake)GameObject.FindObjectOfType(typeof(CameraShake));
+
         if (tf == false)
         {
             // Turned off, so reset all shake definitions

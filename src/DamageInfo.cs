@@ -9,6 +9,7 @@ public class DamageInfo
     /// One damage value per target type, editable wherever the class is serialised.
     /// </summary>
     public float Rifleman;
+    public float Rocketeer;
     public float Tank;
     public float Chopper;
     public float Headquarters;
@@ -26,6 +27,7 @@ public class DamageInfo
         switch (type)
         {
             case UnitType.Rifleman: return Rifleman;
+            case UnitType.Rocketeer: return Rocketeer;
             case UnitType.Tank: return Tank;
             case UnitType.Chopper: return Chopper;
             case UnitType.Headquarters: return Headquarters;

@@ -350,9 +350,8 @@ public class Scene : MonoBehaviour {
 				// detect win condition for game win
 				bool blueTeamLost = m_teams[0].GetUnits().Count < 1 || !m_teams[0].HasHeadquarters();
 				bool redTeamLost = m_teams[1].GetUnits().Count < 1 || !m_teams[1].HasHeadquarters();
-				// Exactly one side lost means defeat. If both lost at once, this check treats it
-				// as no loss.
-				if (blueTeamLost ^ redTeamLost) {
+				// Either side lost means defeat, both at once included.
+				if (blueTeamLost || redTeamLost) {
 					// if a nuke is already in flight, let it finish the job
 					bool stillFlyingAlive = false;
 					// A launched nuke means both armies are about to die anyway, so a one-sided
@@ -1181,8 +1180,8 @@ public class Scene : MonoBehaviour {
 		for (int i = 0; i < eligibleBuildingScores.Length; i++)
 			collectorSum += eligibleBuildingScores[i];
 		
-		// throw the dice in native units
-		int dice = UnityEngine.Random.Range(0, collectorSum + 1);
+		// throw the dice in native units, from 1 so that an entry with a score of zero is skipped
+		int dice = UnityEngine.Random.Range(collectorSum > 0 ? 1 : 0, collectorSum + 1);
 		
 		// walk stack and select by dice roll
 		int selection = -1;
@@ -1379,7 +1378,8 @@ public class Scene : MonoBehaviour {
 		// both headquarters have been destroyed
 		case GameState.Victory:
 			
-			// prepare stats
+			// prepare stats, taking back the bonus added on entering NukeLaunch
+			m_score -= m_timeBonus;
 			{
 				// The stats are computed at entry into either NukeLaunch or Victory. On Victory,
 				// m_gameStartTime is the value shifted by pauses.
@@ -1391,8 +1391,7 @@ public class Scene : MonoBehaviour {
 				// change. For example, 12.7 s becomes 12 × 20 = 240.
 				m_timeBonus = m_launchPrepReadyTime > 0 ? (int)Mathf.Max((m_gameStateChangeTime - m_launchPrepReadyTime), 0) * 20 : 0;
 			}
-			// The bonus is added on each entry into NukeLaunch or Victory. A natural launch passes
-			// through both, so it is added twice.
+			// A natural launch passes through both, so the score keeps only the bonus shown.
 			m_score += m_timeBonus;
 			break;
 			

@@ -10,13 +10,15 @@ public bool EnableCameraShakes = true;
 public bool EnableScorePopups = true;
 public bool ShowFPS;
 public bool ShowObjectManager;
-protected string m_settingsFile = Application.persistentDataPath + "/settings.dat";
+protected string m_settingsFile;
 private static Settings s_instance;
 	
 void Awake()
 {
 	DontDestroyOnLoad(this);
 	useGUILayout = false;
+	// persistentDataPath can't be read from a MonoBehaviour constructor or field initializer.
+	m_settingsFile = Application.persistentDataPath + "/settings.dat";
 
 	// Music defaults off in the editor; a saved file overrides this in Load.
 	EnableMusic = !Application.isEditor;

@@ -159,8 +159,8 @@ public class SpriteAnimator : MonoBehaviour
 		if (!m_hasStarted)
 			Start();
 
-		// Needs a current strand; callers such as SetFlipHorizontal call it regardless.
-		if (m_currentStrand.frames.Length < 1)
+		// Callers such as SetFlipHorizontal call it even before an animation has been set.
+		if (m_currentStrand == null || m_currentStrand.frames.Length < 1)
 		{
 			Debug.LogError(name + "'s current animation doesn't have any frames defined!");
 			return;
@@ -206,8 +206,9 @@ public class SpriteAnimator : MonoBehaviour
 			m_meshRenderer = (MeshRenderer)GetComponent(typeof(MeshRenderer));
 
 		Texture texture = m_meshRenderer.sharedMaterial.mainTexture;
-		m_textureOffset = new Vector2(textureOffset.x / texture.width, textureOffset.y / texture.height);
-		m_shadowOffset = new Vector2(shadowOffset.x / texture.width, shadowOffset.y / texture.height);
+		// The y offsets are negated for the bottom-up flip, as in GetFrameTextureRect.
+		m_textureOffset = new Vector2(textureOffset.x / texture.width, -(textureOffset.y / texture.height));
+		m_shadowOffset = new Vector2(shadowOffset.x / texture.width, -(shadowOffset.y / texture.height));
 	}
 
 	// Writes the four corner coordinates of a quad, mirrored when flipped horizontally

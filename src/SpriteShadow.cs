@@ -15,6 +15,9 @@ public class SpriteShadow : MonoBehaviour
 
 	void Start()
 	{
+		// A spawner that set the angle and length before Start has fetched the mesh already.
+		if (m_mesh != null)
+			return;
 		m_mesh = (Mesh)((MeshFilter)GetComponent(typeof(MeshFilter))).mesh;
 		SetAngleAndLength(new Vector2(1.0f, 1.0f), 1.0f);
 	}
@@ -28,6 +31,9 @@ public class SpriteShadow : MonoBehaviour
 
 	protected void UpdateMesh()
 	{
+		if (m_mesh == null)
+			m_mesh = (Mesh)((MeshFilter)GetComponent(typeof(MeshFilter))).mesh;
+
 		// The direction is normalized, so only the length sets how far the shadow reaches.
 		Vector3 vectorLine = (Vector3)m_angle.normalized * m_length;
 		Vector3[] meshVertices = new Vector3[4];

@@ -326,8 +326,10 @@ public class Unit : MonoBehaviour
 			
 			// move along
 			transform.position += (Vector3)(m_velocity.normalized * m_moveSpeed * Time.deltaTime);
-			// This runs whenever m_moveSpeed > 0 and assumes every moving unit has a Repulsor.
-			m_repulsor.Resort();
+			if (m_repulsor)
+			{
+				m_repulsor.Resort();
+			}
 		}
 
 		// shoot if in shooting range

@@ -325,6 +325,7 @@ public class Weapon : MonoBehaviour
         m_spawnTime = Time.time;
         m_destroyTime = 0f;
         m_readyToDestroy = false;
+        m_lifetime = 0f;
         m_spawnPosition = transform.position;
         m_animator.SetAnimation("Idle");
 

@@ -98,8 +98,10 @@ public class EndgameTests : Play
 		Assert.All(scene.GetTeams(), team => Assert.DoesNotContain(team.GetUnits(), unit => unit.GetHealthPercent() > 0));
 		Wait(1.5f);
 		Assert.Equal(1, Time.timeScale);
+		float scoreLessBonus = Get<float>(scene, "m_score") - Get<int>(scene, "m_timeBonus");
 
 		Assert.True(PlayUntil(() => Shows("Victory!"), scene.m_endgameDelay + 2));
+		Assert.Equal(scoreLessBonus, Get<float>(scene, "m_score") - Get<int>(scene, "m_timeBonus"));
 		Wait(0.2f);
 		Assert.Equal("1", Stat("Riflemen Killed"));
 		int shown = int.Parse(Stat("Final Score"));

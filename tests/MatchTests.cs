@@ -248,6 +248,38 @@ public class MatchTests : Play
 	}
 
 	[Fact]
+	public void ARecycledHomingShotFliesTheWholeWayToItsNewTarget()
+	{
+		Scene scene = Match();
+		Weapon missile = Prefab(UnitType.Chopper).m_weaponType;
+		Unit lost = Spawn(Prefab(UnitType.Rifleman), 1, 0, 1);
+		Unit far = Spawn(Prefab(UnitType.Pillbox), 6, 0, 1);
+		Host.Step();
+		Weapon shot = (Weapon)ObjectManager.InstantiateObject(missile, Vector3.zero, Quaternion.identity).GetComponent(typeof(Weapon));
+		shot.SetTargetInfo(lost, scene.GetTeams()[0], null);
+		lost.Kill(Vector3.zero);
+		Wait(1);
+
+		Assert.Same(shot, ObjectManager.InstantiateObject(missile, new Vector3(-2, 0, 0), Quaternion.identity).GetComponent(typeof(Weapon)));
+		shot.SetTargetInfo(far, scene.GetTeams()[0], null);
+		Wait(0.5f);
+		Assert.Equal(1, far.GetHealthPercent());
+		Wait(3);
+		Assert.True(far.GetHealthPercent() < 1);
+	}
+
+	[Fact]
+	public void ATeamsOffsetsMoveItsFramesAndShadowsDownTheSheet()
+	{
+		Match();
+		Unit tank = Spawn(Prefab(UnitType.Tank), 1, 0, 1);
+		Host.Step();
+		Vector2[] frame = ((MeshFilter)tank.GetComponent(typeof(MeshFilter))).mesh.uv;
+		Vector2[] shadow = ((MeshFilter)tank.transform.Find("Shadow").GetComponent(typeof(MeshFilter))).mesh.uv;
+		Assert.Equal(frame.Min(uv => uv.y) - 128f / 256, shadow.Min(uv => uv.y), 3);
+	}
+
+	[Fact]
 	public void AnUpgradeFliesToItsTeamsHudAndScoresUpToMasterOfResearch()
 	{
 		Scene scene = Match();

@@ -70,7 +70,11 @@ namespace UnityEngine
 	public class Mesh : Object
 	{
 		public Vector3[] vertices = new Vector3[0];
-		public Vector2[] uv = new Vector2[0];
+		Vector2[] m_uv = new Vector2[0];
+
+		// As in Unity, the mesh keeps a copy of the coordinates it is given, so one array can fill
+		// several meshes.
+		public Vector2[] uv { get { return (Vector2[])m_uv.Clone(); } set { m_uv = (Vector2[])value.Clone(); } }
 	}
 
 	public class MeshFilter : Component
