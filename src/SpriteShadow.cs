@@ -16,10 +16,8 @@ public class SpriteShadow : MonoBehaviour
 	void Start()
 	{
 		// A spawner that set the angle and length before Start has fetched the mesh already.
-		if (m_mesh != null)
-			return;
-		m_mesh = (Mesh)((MeshFilter)GetComponent(typeof(MeshFilter))).mesh;
-		SetAngleAndLength(new Vector2(1.0f, 1.0f), 1.0f);
+		if (m_mesh == null)
+			SetAngleAndLength(new Vector2(1.0f, 1.0f), 1.0f);
 	}
 
 	public void SetAngleAndLength(Vector2 angle, float length)

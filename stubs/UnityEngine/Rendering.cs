@@ -89,7 +89,7 @@ namespace UnityEngine
 			{
 				if (m_meshOwner != this && sharedMesh != null)
 				{
-					sharedMesh = new Mesh { name = sharedMesh.name, vertices = (Vector3[])sharedMesh.vertices.Clone(), uv = (Vector2[])sharedMesh.uv.Clone() };
+					sharedMesh = new Mesh { name = sharedMesh.name, vertices = (Vector3[])sharedMesh.vertices.Clone(), uv = sharedMesh.uv };
 					m_meshOwner = this;
 				}
 				return sharedMesh;
