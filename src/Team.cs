@@ -18,17 +18,17 @@ public class Team : MonoBehaviour
 
 	protected int[] m_upgrades;
 	/// <summary>
-	/// Counts are indexed by unit type; types at 13 or above are not counted.
+	/// Counts are indexed by unit type; types at NumUnitTypes or above are not counted.
 	/// </summary>
-	protected int[] m_casualties = new int[13];
+	protected int[] m_casualties = new int[(int)UnitType.NumUnitTypes];
 	protected List<Unit> m_units;
 	protected Unit m_headquarters;
 
 	void Awake()
 	{
 		m_units = new List<Unit>();
-		// One level per upgrade type; UpgradesMaxed assumes exactly three.
-		m_upgrades = new int[3];
+		// One level per upgrade type.
+		m_upgrades = new int[(int)UpgradeType.NumTypes];
 		useGUILayout = false;
 	}
 
@@ -136,11 +136,11 @@ public class Team : MonoBehaviour
 
 	public bool UpgradesMaxed()
 	{
-		int numMaxed = 0;
-		for (int i = 0; i < 3; ++i)
-			numMaxed += m_upgrades[i];
+		int levelSum = 0;
+		for (int i = 0; i < (int)UpgradeType.NumTypes; ++i)
+			levelSum += m_upgrades[i];
 		// Compares the sum of the levels, so with a maximum of 5 it is true once the three total
 		// 15.
-		return numMaxed >= (3 * m_maxUpgradeLevel);
+		return levelSum >= ((int)UpgradeType.NumTypes * m_maxUpgradeLevel);
 	}
 }
