@@ -144,10 +144,7 @@ public class Unit : MonoBehaviour
 	{
 		// Each instance gets a unique, increasing numeric suffix. This keeps recycled and cloned
 		// units distinguishable by name.
-		string baseName		= name.Replace("(Clone)", " ");
-		int newUnitId		= s_unitId;
-		s_unitId++;
-		name = baseName + newUnitId;
+		name = name.Replace("(Clone)", " ") + s_unitId++;
 
 		m_initialHealth		= m_health;
 		
@@ -236,11 +233,11 @@ public class Unit : MonoBehaviour
 		if (m_buildUnit != null)
 		{
 			// scale build interval by having extra production makes units faster
-			float adjustedBuildInterval = 1.5f;
+			float productionUpgradeIntervalModifier = 1.5f;
 			// The production upgrade shortens the build interval by 1.5 s per level, floored at
 			// 1.5 s. With m_buildInterval 6 and level 2, the wait is max(1.5, 6 - 3) = 3 s.
-			float lerpTime = Mathf.Max(adjustedBuildInterval, m_buildInterval - m_team.GetUpgrade(UpgradeType.Production) * adjustedBuildInterval);
-			if (Time.time - m_lastBuildTime >= lerpTime)
+			float adjustedBuildInterval = Mathf.Max(productionUpgradeIntervalModifier, m_buildInterval - m_team.GetUpgrade(UpgradeType.Production) * productionUpgradeIntervalModifier);
+			if (Time.time - m_lastBuildTime >= adjustedBuildInterval)
 			{
 				// When m_buildSpecialEveryNth is N, the special unit replaces every Nth build,
 				// because the counter resets after it. With N = 3 the order is normal, normal,
@@ -335,12 +332,12 @@ public class Unit : MonoBehaviour
 		// shoot if in shooting range
 		if (m_weaponType != null && sqrDistanceToTarget <= sqrMaxAttackDistance)
 		{
-			float weaponUpgradeDamageModifier = 0.3f;
-			// Despite its name, this is a rate in shots per second, raised by 30% per weapon
-			// level. With 2 shots/s at level 1 it is 2.6 shots/s, so shots come every 1/2.6 ≈ 0.38
-			// s. A rate of zero gives an infinite interval, so the unit never fires.
-			float currentShootInterval = m_shotsPerSecond * (1f + m_team.GetUpgrade(UpgradeType.Weapon) * weaponUpgradeDamageModifier);
-			if (Time.time - m_lastShootTime >= (1 / currentShootInterval))
+			float weaponUpgradeRateModifier = 0.3f;
+			// The rate in shots per second is raised by 30% per weapon level. With 2 shots/s at
+			// level 1 it is 2.6 shots/s, so shots come every 1/2.6 ≈ 0.38 s. A rate of zero gives
+			// an infinite interval, so the unit never fires.
+			float currentShotsPerSecond = m_shotsPerSecond * (1f + m_team.GetUpgrade(UpgradeType.Weapon) * weaponUpgradeRateModifier);
+			if (Time.time - m_lastShootTime >= (1 / currentShotsPerSecond))
 			{
 				m_animator.SetAnimation("Shoot");
 				
