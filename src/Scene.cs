@@ -353,17 +353,17 @@ public class Scene : MonoBehaviour {
 				// Either side lost means defeat, both at once included.
 				if (blueTeamLost || redTeamLost) {
 					// if a nuke is already in flight, let it finish the job
-					bool stillFlyingAlive = false;
+					bool nukeInFlight = false;
 					// A launched nuke means both armies are about to die anyway, so a one-sided
 					// loss during the flight is not counted as defeat.
 					Nuke [] nukes = (Nuke [])FindObjectsOfType(typeof(Nuke));
 					foreach (Nuke nuke in nukes) {
 						if (nuke.HasLaunched()) {
-							stillFlyingAlive = true;
+							nukeInFlight = true;
 							break;
 						}
 					}
-					if (!stillFlyingAlive)
+					if (!nukeInFlight)
 						RequestGameState(GameState.Defeat);
 				}
 				
@@ -716,7 +716,7 @@ public class Scene : MonoBehaviour {
 			// display carousel of buildings
 			if (m_currentBuilding) {
 				float lerpPos = Mathf.Clamp((Time.time - m_buildingSelectedTime) / m_buildingInfoScrollTime, 0, 1);
-				int hLeftSlide = (int)((float)(Screen.width - m_statusLineRect.x) * (1f - lerpPos));
+				int hLeftSlide = (int)((Screen.width - m_statusLineRect.x) * (1f - lerpPos));
 				Rect statusTextOffset = vDownOffset.Add(new Rect(m_statusLineTextRect.x + hLeftSlide, m_statusLineTextRect.y, m_statusLineTextRect.width - hLeftSlide, m_statusLineTextRect.height));
 				GUI.skin = m_guiSkin;
 				GUI.Box(vDownOffset.Add(m_statusLineRect), string.Empty);
@@ -734,7 +734,7 @@ public class Scene : MonoBehaviour {
 			}
 			else {
 				float lerpPos = Mathf.Clamp((Time.time - m_lastBuildTime) / m_buildingInfoScrollTime, 0, 1);
-				int hLeftSlide = (int)((float)(Screen.width - m_statusLineRect.x) * (1f - lerpPos));
+				int hLeftSlide = (int)((Screen.width - m_statusLineRect.x) * (1f - lerpPos));
 				Rect statusTextOffset = vDownOffset.Add(new Rect(m_statusLineTextRect.x + hLeftSlide, m_statusLineTextRect.y, m_statusLineTextRect.width - hLeftSlide, m_statusLineTextRect.height));
 				GUI.skin = m_guiSkin;
 				GUI.Box(vDownOffset.Add(m_statusLineRect), string.Empty);
@@ -819,7 +819,7 @@ public class Scene : MonoBehaviour {
 			
 			// display intensity meter
 			GUI.skin = m_guiSkin;
-			Color colory = GUI.color;
+			Color savedColor = GUI.color;
 			GUI.Box(vDownOffset.Add(m_intensityMeterBackRect), string.Empty);
 			bool penaltyApplies = m_coverEstablished && m_gameState != GameState.LaunchPrep && (m_buildingTimeLimit - (Time.time - (m_lastBuildTime + m_buildingCooldown))) < 0;
 			if (penaltyApplies)
@@ -832,7 +832,7 @@ public class Scene : MonoBehaviour {
 			else
 				GUI.color = m_intensityFillColor;
 			float displayRatioNoPenalty = Mathf.Clamp(m_intensityDisplayLevel / m_intensityLimit, 0, 1);
-			GUI.DrawTexture(vDownOffset.Add(new Rect(m_intensityMeterRect.xMin, m_intensityMeterRect.yMin, (int)((float)m_intensityMeterRect.width * displayRatioNoPenalty), m_intensityMeterRect.height)), m_intensityMeterTexture);
+			GUI.DrawTexture(vDownOffset.Add(new Rect(m_intensityMeterRect.xMin, m_intensityMeterRect.yMin, (int)(m_intensityMeterRect.width * displayRatioNoPenalty), m_intensityMeterRect.height)), m_intensityMeterTexture);
 			if (penaltyApplies)
 				GUI.color = m_intensityPenaltyTargetColor;
 			else
@@ -842,7 +842,7 @@ public class Scene : MonoBehaviour {
 			// The second bar spans from the displayed fill to the actual intensity. Its width is
 			// negative while actual is below the display.
 			GUI.DrawTexture(vDownOffset.Add(new Rect(m_intensityMeterRect.xMin + (int)displayRatio, m_intensityMeterRect.yMin, (m_intensityMeterRect.xMin + (int)actualRatio) - (m_intensityMeterRect.xMin + (int)displayRatio), m_intensityMeterRect.height)), m_intensityMeterTexture);
-			GUI.color = colory;
+			GUI.color = savedColor;
 			
 			// display and update total score
 			GUI.skin = m_guiSkin;
@@ -861,11 +861,11 @@ public class Scene : MonoBehaviour {
 			}
 			else if (m_launchPrepReadyTime > 0) {
 				// do right side button
-				float transitionSlide2 = 1f - Mathf.Clamp((Time.time - m_launchPrepReadyTime) / m_transitionTime, 0, 1);
+				float launchButtonSlide = 1f - Mathf.Clamp((Time.time - m_launchPrepReadyTime) / m_transitionTime, 0, 1);
 				// The launch button slides with whichever is further out: its own appearance or
 				// the global state transition.
-				transitionSlide2 = Mathf.Max(transitionSlide2, transitionSlide);
-				RectOffset hRightSlideUp = new RectOffset(0, 0, (int)(transitionSlide2 * m_slideUpOffset), (int)(transitionSlide2 * -m_slideUpOffset));
+				launchButtonSlide = Mathf.Max(launchButtonSlide, transitionSlide);
+				RectOffset hRightSlideUp = new RectOffset(0, 0, (int)(launchButtonSlide * m_slideUpOffset), (int)(launchButtonSlide * -m_slideUpOffset));
 				if (GUI.Button(hRightSlideUp.Add(m_launchTimerRect), string.Empty)) {
 					AudioMixer.PlaySound("UI Beep");
 					RequestGameState(GameState.LaunchPrep);
@@ -884,7 +884,7 @@ public class Scene : MonoBehaviour {
 				// seconds drop below it. That keeps each second's beep and score event from
 				// repeating on the several OnGUI calls made per frame.
 				float elapsed = (Time.time - m_launchPrepStartTime);
-				int checkpoint = (int)m_launchPrepDuration - (int)((int)elapsed);
+				int checkpoint = (int)m_launchPrepDuration - (int)elapsed;
 				if (checkpoint < m_launchPrepSecondsLeft) {
 					m_launchPrepSecondsLeft--;
 					
@@ -1164,14 +1164,14 @@ public class Scene : MonoBehaviour {
 			m_turnsSinceLastPower = -1;
 		
 		// determine what sort of unit to pull up, buildings or powers
-		Unit [] elibibleBuildings;
+		Unit [] eligibleBuildings;
 		int [] eligibleBuildingScores;
 		if (m_turnsSinceLastPower >= m_powerInterval) {
-			elibibleBuildings = m_powers;
+			eligibleBuildings = m_powers;
 			eligibleBuildingScores = m_powerScores;
 		}
 		else {
-			elibibleBuildings = m_buildings;
+			eligibleBuildings = m_buildings;
 			eligibleBuildingScores = m_buildingScores;
 		}
 		
@@ -1202,8 +1202,8 @@ public class Scene : MonoBehaviour {
 		}
 		
 		// dupe-check powers for being maxed out for both teams
-		if (elibibleBuildings == m_powers) {
-			Upgrade upgrade = (Upgrade)elibibleBuildings[selection].GetComponent(typeof(Upgrade));
+		if (eligibleBuildings == m_powers) {
+			Upgrade upgrade = (Upgrade)eligibleBuildings[selection].GetComponent(typeof(Upgrade));
 			if (m_teams[0].GetUpgrade(upgrade.m_upgradeType) >= m_teams[0].m_maxUpgradeLevel &&
 			    m_teams[1].GetUpgrade(upgrade.m_upgradeType) >= m_teams[1].m_maxUpgradeLevel) {
 				// Zeroing the score drops this power out of the roll, and the call then picks
@@ -1216,7 +1216,7 @@ public class Scene : MonoBehaviour {
 		}
 		
 		// setup preview unit
-		m_currentBuilding = elibibleBuildings[selection];
+		m_currentBuilding = eligibleBuildings[selection];
 		m_buildingSelectedTime = Time.time;
 		
 		// update unit scoring
@@ -1233,7 +1233,7 @@ public class Scene : MonoBehaviour {
 		m_buildingIconTexture = ((MeshRenderer)m_currentBuilding.GetComponent(typeof(MeshRenderer))).sharedMaterial.mainTexture;
 		
 		// cache the uv coordinates of the upper-left corner for display onscreen
-		m_buildingIconSourceRect = m_currentBuilding.GetAnimator().GetFrameTextureRect("Idle", 0, elibibleBuildings != m_powers ? new Vector2(256, 256) : Vector2.zero);
+		m_buildingIconSourceRect = m_currentBuilding.GetAnimator().GetFrameTextureRect("Idle", 0, eligibleBuildings != m_powers ? new Vector2(256, 256) : Vector2.zero);
 		m_buildingIconOffset = (m_currentBuilding.m_type == UnitType.Pillbox) ? new RectOffset(0, 0, (int)-m_buildingIconRect.height / 2, 0) : new RectOffset(0, 0, 0, 0);
 		
 		// maintain interval betwwen powerups
