@@ -23,8 +23,8 @@ public class InputDevice : MonoBehaviour
 	protected Settings m_settings = null;
 	
 	protected int m_averageFPS = 0;
-	protected int m_shortHighFPS = 0;
-	protected int m_longHighFPS = 0;
+	protected int m_shortLowFPS = 0;
+	protected int m_longLowFPS = 0;
 	protected float m_lastShortFPSReset = 0f;
 	protected float m_lastLongFPSReset = 0f;
 	protected float m_desiredFPS = 30f;
@@ -75,8 +75,8 @@ public class InputDevice : MonoBehaviour
 	{
 		// GUI is laid out for 1024x768 and scaled to the real screen; at 2048x1536 both ratios are
 		// 2.
-		float widthRatio = (Screen.width * 1.0f) / 1024.0f;
-		float heightRatio = (Screen.height * 1.0f) / 768.0f;
+		float widthRatio = Screen.width / 1024.0f;
+		float heightRatio = Screen.height / 768.0f;
 		GUI.matrix = Matrix4x4.TRS(Vector3.zero, Quaternion.identity, 
 			new Vector3(widthRatio, heightRatio, 1f));
 		
@@ -103,39 +103,39 @@ public class InputDevice : MonoBehaviour
 			
 			if(Time.time - m_lastShortFPSReset >= 5.0f)
 			{
-				m_shortHighFPS = fps;
+				m_shortLowFPS = fps;
 				m_lastShortFPSReset = Time.time;
 			}
 			else
 			{
-				// Despite the name, this keeps the lowest rate seen since the last reset.
-				m_shortHighFPS = Mathf.Min(fps, m_shortHighFPS);
+				// Keeps the lowest rate seen since the last reset.
+				m_shortLowFPS = Mathf.Min(fps, m_shortLowFPS);
 			}
 			
 			if(Time.time - m_lastLongFPSReset >= 30.0f)
 			{
-				m_longHighFPS = fps;
+				m_longLowFPS = fps;
 				m_lastLongFPSReset = Time.time;
 			}
 			else
 			{
-				m_longHighFPS = Mathf.Min(fps, m_longHighFPS);
+				m_longLowFPS = Mathf.Min(fps, m_longLowFPS);
 			}
 			
-			GUI.color = (fps < 30 ? Color.yellow : Color.white);
+			GUI.color = (fps < m_desiredFPS ? Color.yellow : Color.white);
 			GUI.Label(new Rect(80f, 30f, 200f, 100f), "FPS: " + fps);
-			GUI.color = (m_averageFPS < 30 ? Color.yellow : Color.white);
+			GUI.color = (m_averageFPS < m_desiredFPS ? Color.yellow : Color.white);
 			GUI.Label(new Rect(180f, 30f, 200f, 100f), "AVG: " + m_averageFPS);
-			GUI.color = (m_shortHighFPS < 30 ? Color.yellow : Color.white);
-			GUI.Label(new Rect(280f, 30f, 200f, 100f), "5s: " + m_shortHighFPS);
-			GUI.color = (m_longHighFPS < 30 ? Color.yellow : Color.white);
-			GUI.Label(new Rect(380f, 30f, 200f, 100f), "30s: " + m_longHighFPS);
+			GUI.color = (m_shortLowFPS < m_desiredFPS ? Color.yellow : Color.white);
+			GUI.Label(new Rect(280f, 30f, 200f, 100f), "5s: " + m_shortLowFPS);
+			GUI.color = (m_longLowFPS < m_desiredFPS ? Color.yellow : Color.white);
+			GUI.Label(new Rect(380f, 30f, 200f, 100f), "30s: " + m_longLowFPS);
 			
 			float graphWidth = Screen.width - 80f;
 			// Bar fill is capped at m_desiredFPS; with 30 desired, 45 fps fills the bar and 15 fps
 			// fills half. The Max guards against dividing by zero.
 			float meterRatio = 
-					((float)Mathf.Min(fps, m_desiredFPS)) / 
+					Mathf.Min(fps, m_desiredFPS) / 
 					(Mathf.Max(m_desiredFPS, 1f));
 			GUI.color = Color.white;
 			GUI.Label(new Rect(0f, 0f, 80f, 20f), "FPS/AVG");
@@ -145,7 +145,7 @@ public class InputDevice : MonoBehaviour
 			GUI.DrawTexture(new Rect(80f + meterRatio * graphWidth, 0, 
 					graphWidth - meterRatio * graphWidth, 10f), m_meterTexture);
 				
-			meterRatio = ((float)Mathf.Min(m_averageFPS, m_desiredFPS)) / 
+			meterRatio = Mathf.Min(m_averageFPS, m_desiredFPS) / 
 					(Mathf.Max(m_desiredFPS, 1f));
 			GUI.color = Color.gray;
 			GUI.DrawTexture(new Rect(80f, 10, 
@@ -154,14 +154,14 @@ public class InputDevice : MonoBehaviour
 			GUI.DrawTexture(new Rect(80f + meterRatio * graphWidth, 10, 
 					graphWidth - meterRatio * graphWidth, 10f), m_meterTexture);
 					
-			meterRatio = ((float)Mathf.Min(m_shortHighFPS, m_desiredFPS)) / 
+			meterRatio = Mathf.Min(m_shortLowFPS, m_desiredFPS) / 
 					(Mathf.Max(m_desiredFPS, 1f));
 			// Yellow and red markers show the 5 s and 30 s lows as 4-pixel ticks over both bars.
 			GUI.color = Color.yellow;
 			GUI.DrawTexture(new Rect(80f + meterRatio * graphWidth, 0, 
 					4f, 20f), m_meterTexture);
 					
-			meterRatio = ((float)Mathf.Min(m_longHighFPS, m_desiredFPS)) / 
+			meterRatio = Mathf.Min(m_longLowFPS, m_desiredFPS) / 
 					(Mathf.Max(m_desiredFPS, 1f));
 			GUI.color = Color.red;
 			GUI.DrawTexture(new Rect(80f + meterRatio * graphWidth, 0, 
@@ -200,7 +200,7 @@ public class InputDevice : MonoBehaviour
 		{
 			s_instance.m_mouseObject = target;
 			s_instance.m_mouseObject.SendMessage(
-					"OnTouchStart", (TouchInfo)touch,
+					"OnTouchStart", touch,
 					SendMessageOptions.DontRequireReceiver);
 		}
 		else
@@ -208,7 +208,7 @@ public class InputDevice : MonoBehaviour
 			// A negative id other than -1 would index outside the array.
 			s_instance.m_touchObjects[touch.fingerId] = target;
 			s_instance.m_touchObjects[touch.fingerId].SendMessage(
-					"OnTouchStart", (TouchInfo)touch, 
+					"OnTouchStart", touch, 
 					SendMessageOptions.DontRequireReceiver);
 		}
 	}
@@ -245,26 +245,26 @@ public class InputDevice : MonoBehaviour
 			Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
 			if(Physics.Raycast(ray, out hit, 100f))
 			{
-				bool shouldNotifyScene = false;
+				bool hasReceiver = false;
 				
 				if(hit.collider.gameObject)
 				{
 					if(hit.collider.gameObject.tag == "Touchable")
 					{
 						m_mouseObject = hit.collider.gameObject;
-						shouldNotifyScene = true;
+						hasReceiver = true;
 					}
 				}
 				
 				// A press that hits nothing touchable still goes to the scene object, so every
 				// press that hits a collider gets a receiver.
-				if(!shouldNotifyScene)
+				if(!hasReceiver)
 				{
 					m_mouseObject = m_scene.gameObject;
-					shouldNotifyScene = true;
+					hasReceiver = true;
 				}
 				
-				if(shouldNotifyScene)
+				if(hasReceiver)
 				{
 					TouchInfo mouseDrag = new TouchInfo();
 					mouseDrag.fingerId = -1;
@@ -272,7 +272,7 @@ public class InputDevice : MonoBehaviour
 					mouseDrag.deltaPosition = (Input.mousePosition - m_lastMousePosition);
 					mouseDrag.tapCount = 1;
 					m_mouseObject.SendMessage(
-							"OnTouchStart", (TouchInfo)mouseDrag,
+							"OnTouchStart", mouseDrag,
 							SendMessageOptions.DontRequireReceiver);
 					m_lastMouseDragTime = Time.time;
 				}
@@ -288,7 +288,7 @@ public class InputDevice : MonoBehaviour
 			mouseDrag.tapCount = 1;
 			mouseDrag.phase = TouchPhase.Ended;
 			m_mouseObject.SendMessage(
-					"OnTouchEnd", (TouchInfo)mouseDrag,
+					"OnTouchEnd", mouseDrag,
 					SendMessageOptions.DontRequireReceiver);
 			m_mouseObject = null;
 		}
@@ -302,7 +302,7 @@ public class InputDevice : MonoBehaviour
 			mouseDrag.tapCount = 1;
 			mouseDrag.phase = TouchPhase.Moved;
 			m_mouseObject.SendMessage(
-					"OnTouchDrag", (TouchInfo)mouseDrag,
+					"OnTouchDrag", mouseDrag,
 					SendMessageOptions.DontRequireReceiver);
 			m_lastMouseDragTime = Time.time;
 		}
@@ -320,7 +320,7 @@ public class InputDevice : MonoBehaviour
 			switch(touch.phase)
 			{
 				case TouchPhase.Began:
-					bool shouldNotifyScene = false;
+					bool hasReceiver = false;
 					
 					// Sphere cast with m_touchRadius makes fingers easier to land than a thin ray;
 					// the first touchable hit wins.
@@ -333,18 +333,18 @@ public class InputDevice : MonoBehaviour
 						if(hits[i].collider.gameObject.tag == "Touchable")
 						{
 							m_touchObjects[touch.fingerId] = hits[i].collider.gameObject;
-							shouldNotifyScene = true;
+							hasReceiver = true;
 							break;
 						}
 					}
 					
-					if(!shouldNotifyScene)
+					if(!hasReceiver)
 					{
 						m_touchObjects[touch.fingerId] = m_scene.gameObject;
-						shouldNotifyScene = true;
+						hasReceiver = true;
 					}
 					
-					if(shouldNotifyScene)
+					if(hasReceiver)
 					{
 						m_touchObjects[touch.fingerId].SendMessage(
 								"OnTouchStart", (TouchInfo)touch,
