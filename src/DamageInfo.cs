@@ -35,7 +35,7 @@ public class DamageInfo
             case UnitType.Factory: return Factory;
             case UnitType.Helipad: return Helipad;
             case UnitType.Pillbox: return Pillbox;
-            case UnitType.AirStrike: return this.AirStrike;
+            case UnitType.AirStrike: return AirStrike;
             default: return 0.0f;
         }
     }

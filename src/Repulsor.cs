@@ -82,7 +82,7 @@ public class Repulsor : MonoBehaviour
         // The sign of the offset from the cell centre picks which neighbours to scan. Mathf.Sign
         // returns 1 for zero, so an object exactly on the centre scans toward +x and +y.
         int dirX = (int)Mathf.Sign(pos.x - cellCenter.x);
-        int dirY = (int)Mathf.Sign(transform.position.y - cellCenter.y);
+        int dirY = (int)Mathf.Sign(pos.y - cellCenter.y);
 
         // Scans a 2 by 2 block: the own cell plus the neighbours on the near side along x, along
         // y, and on the diagonal. With cells of size 1, boxes wider than one cell can miss
@@ -135,7 +135,7 @@ public class Repulsor : MonoBehaviour
         // Positions outside the grid are clamped into the edge cells. For example, x = 20 goes to
         // cell 17.
         int cellX = Mathf.Clamp((int)Mathf.Floor(pos.x / s_graphCellSize) + s_graphCellsX / 2, 0, s_graphCellsX - 1);
-        int cellY = Mathf.Clamp((int)Mathf.Floor(transform.position.y / s_graphCellSize) + s_graphCellsY / 2, 0, s_graphCellsY - 1);
+        int cellY = Mathf.Clamp((int)Mathf.Floor(pos.y / s_graphCellSize) + s_graphCellsY / 2, 0, s_graphCellsY - 1);
         // Nothing is done if the cell is unchanged. The null check makes sure an object that was
         // removed is added again.
         if (m_currentGraphCell != null && cellX == m_currentGraphCellX && cellY == m_currentGraphCellY) return;

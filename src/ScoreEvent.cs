@@ -96,15 +96,14 @@ public void Setup(int score, string message, float durationScale, bool hideScore
 	// Progress of score between the sizing bounds, clamped to 0..1; e.g. min 10, max 110, score 60
 	// gives 0.5. The division is float because Mathf.Max returns float, so equal bounds divide by
 	// zero.
-	float params_value = Mathf.Clamp(Mathf.Max(score - m_minScoreForSizing, 0f) / (m_maxScoreForSizing - m_minScoreForSizing), 0f, 1f);
-	m_targetScale = m_minSize + (m_maxSize - m_minSize) * params_value;
-	m_pauseDuration = (m_minPause + (m_maxPause - m_minPause) * params_value) * durationScale;
+	float scoreProgress = Mathf.Clamp(Mathf.Max(score - m_minScoreForSizing, 0f) / (m_maxScoreForSizing - m_minScoreForSizing), 0f, 1f);
+	m_targetScale = m_minSize + (m_maxSize - m_minSize) * scoreProgress;
+	m_pauseDuration = (m_minPause + (m_maxPause - m_minPause) * scoreProgress) * durationScale;
 	m_startTime = Time.time;
 	m_hasStarted = true;
 	
-	Transform camTransform = Camera.main.transform;
 	// Parented to the main camera so the popup follows the view.
-	transform.parent = camTransform;
+	transform.parent = Camera.main.transform;
 }
 
 /// <summary>

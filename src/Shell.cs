@@ -119,7 +119,7 @@ public class Shell : MonoBehaviour
 		for (int i = 0; i < m_stageButtonRect.Length; i++)
 		{
 			Rect rect = m_stageButtonRect[i];
-			Rect stageImageRect = m_stageImageRect[i] = new Rect(
+			m_stageImageRect[i] = new Rect(
 				rect.xMin + m_stageImagePadding,
 				rect.yMin + m_stageImagePadding,
 				rect.width - m_stageImagePadding * 2,
@@ -163,7 +163,7 @@ public class Shell : MonoBehaviour
 				!m_testLoadingScreen &&
 				Time.time - m_shellStateChangeTime >= m_screenFadeTime)
 			{
-				Debug.Log("Loading level " + m_levelToLoad.ToString());
+				Debug.Log("Loading level " + m_levelToLoad);
 				// Runs at most once per visit to Loading: the null check on m_loadingThread stops
 				// a second async load. It waits until the fade-to-black has finished, and
 				// m_testLoadingScreen keeps the screen up without loading anything.
@@ -229,8 +229,8 @@ public class Shell : MonoBehaviour
 		// Setup background offsets.
 		int bgPosA = (int) (m_backgroundPosition.x);
 		int bgSize = (int) (m_backgroundRect.width);
-		RectOffset titBGOffsetA = new RectOffset(bgPosA, -bgPosA, 0, 0);
-		RectOffset titBGOffsetB = new RectOffset(bgPosA - bgSize, -bgPosA + bgSize, 0, 0);
+		RectOffset bgOffsetA = new RectOffset(bgPosA, -bgPosA, 0, 0);
+		RectOffset bgOffsetB = new RectOffset(bgPosA - bgSize, -bgPosA + bgSize, 0, 0);
 
 		// Specific state rendering.
 		switch (m_shellState)
@@ -239,8 +239,8 @@ public class Shell : MonoBehaviour
 			break;
 			
 		case ShellState.Intro:
-			GUI.DrawTexture(titBGOffsetA.Add(m_backgroundRect), m_titleBackground);
-			GUI.DrawTexture(titBGOffsetB.Add(m_backgroundRect), m_titleBackground);
+			GUI.DrawTexture(bgOffsetA.Add(m_backgroundRect), m_titleBackground);
+			GUI.DrawTexture(bgOffsetB.Add(m_backgroundRect), m_titleBackground);
 			GUI.DrawTexture(m_fullscreenRect, m_titleLightMask);
 			
 			float fadeDelta = Time.time - m_shellStateChangeTime;
@@ -255,8 +255,8 @@ public class Shell : MonoBehaviour
 			break;
 			
 		case ShellState.Title:
-			GUI.DrawTexture(titBGOffsetA.Add(m_backgroundRect), m_titleBackground);
-			GUI.DrawTexture(titBGOffsetB.Add(m_backgroundRect), m_titleBackground);
+			GUI.DrawTexture(bgOffsetA.Add(m_backgroundRect), m_titleBackground);
+			GUI.DrawTexture(bgOffsetB.Add(m_backgroundRect), m_titleBackground);
 			GUI.DrawTexture(m_fullscreenRect, m_titleLightMask);
 			
 			GUI.color = new Color(1.0f, 1.0f, 1.0f, m_shellPresence);
@@ -386,8 +386,8 @@ public class Shell : MonoBehaviour
 			}
 			else
 			{
-				GUI.DrawTexture(titBGOffsetA.Add(m_backgroundRect), m_titleBackground);
-				GUI.DrawTexture(titBGOffsetB.Add(m_backgroundRect), m_titleBackground);
+				GUI.DrawTexture(bgOffsetA.Add(m_backgroundRect), m_titleBackground);
+				GUI.DrawTexture(bgOffsetB.Add(m_backgroundRect), m_titleBackground);
 				GUI.DrawTexture(m_fullscreenRect, m_titleLightMask);
 			}
 			
@@ -519,8 +519,8 @@ public class Shell : MonoBehaviour
 			break;
 			
 		case ShellState.About:
-			GUI.DrawTexture(titBGOffsetA.Add(m_backgroundRect), m_titleBackground);
-			GUI.DrawTexture(titBGOffsetB.Add(m_backgroundRect), m_titleBackground);
+			GUI.DrawTexture(bgOffsetA.Add(m_backgroundRect), m_titleBackground);
+			GUI.DrawTexture(bgOffsetB.Add(m_backgroundRect), m_titleBackground);
 			GUI.DrawTexture(m_fullscreenRect, m_titleLightMask);
 			
 			GUI.Label(rightOffset.Add(m_aboutTitleRect), "About", "Title");
@@ -570,8 +570,8 @@ Watch                           for more!");
 			break;
 			
 		case ShellState.Credits:
-			GUI.DrawTexture(titBGOffsetA.Add(m_backgroundRect), m_titleBackground);
-			GUI.DrawTexture(titBGOffsetB.Add(m_backgroundRect), m_titleBackground);
+			GUI.DrawTexture(bgOffsetA.Add(m_backgroundRect), m_titleBackground);
+			GUI.DrawTexture(bgOffsetB.Add(m_backgroundRect), m_titleBackground);
 			GUI.DrawTexture(m_fullscreenRect, m_titleLightMask);
 			
 			GUI.Label(rightOffset.Add(m_creditsTitleRect), "Credits", "Title");
@@ -632,8 +632,8 @@ Follow me on Twitter!
 			break;
 			
 		case ShellState.StageSelect:
-			GUI.DrawTexture(titBGOffsetA.Add(m_backgroundRect), m_titleBackground);
-			GUI.DrawTexture(titBGOffsetB.Add(m_backgroundRect), m_titleBackground);
+			GUI.DrawTexture(bgOffsetA.Add(m_backgroundRect), m_titleBackground);
+			GUI.DrawTexture(bgOffsetB.Add(m_backgroundRect), m_titleBackground);
 			GUI.DrawTexture(m_fullscreenRect, m_titleLightMask);
 			
 			// Header.
@@ -693,8 +693,8 @@ Follow me on Twitter!
 			float loadingDelta = Time.time - m_shellStateChangeTime;
 			if (loadingDelta < m_screenFadeTime)
 			{
-				GUI.DrawTexture(titBGOffsetA.Add(m_backgroundRect), m_titleBackground);
-				GUI.DrawTexture(titBGOffsetB.Add(m_backgroundRect), m_titleBackground);
+				GUI.DrawTexture(bgOffsetA.Add(m_backgroundRect), m_titleBackground);
+				GUI.DrawTexture(bgOffsetB.Add(m_backgroundRect), m_titleBackground);
 				GUI.DrawTexture(m_fullscreenRect, m_titleLightMask);
 				
 				// Alpha rises from 0 to 1 over m_screenFadeTime as the screen fades to black, and
@@ -706,8 +706,8 @@ Follow me on Twitter!
 				GUI.DrawTexture(m_fullscreenRect, m_fadeTexture);
 				GUI.color = prevColor;
 				
-				float myVolume = AudioMixer.GetMasterVolume();
-				AudioListener.volume = myVolume * (1.0f - fadeAlphaValue);
+				float volume = AudioMixer.GetMasterVolume();
+				AudioListener.volume = volume * (1.0f - fadeAlphaValue);
 			}
 			else
 			{

@@ -30,7 +30,7 @@ public class SpriteShadow : MonoBehaviour
 	protected void UpdateMesh()
 	{
 		if (m_mesh == null)
-			m_mesh = (Mesh)((MeshFilter)GetComponent(typeof(MeshFilter))).mesh;
+			m_mesh = ((MeshFilter)GetComponent(typeof(MeshFilter))).mesh;
 
 		// The direction is normalized, so only the length sets how far the shadow reaches.
 		Vector3 vectorLine = (Vector3)m_angle.normalized * m_length;

@@ -287,11 +287,11 @@ public class Weapon : MonoBehaviour
         {
             // Flight time assumes constant speed, and arc height scales with distance; for
             // example, 4 units at height 0.5 gives a 2-unit peak.
-            float dotDistance = Vector3.Distance(m_spawnPosition, m_targetPosition);
-            m_arcDuration = dotDistance > 0f
-                          ? dotDistance/m_velocity
+            float distance = Vector3.Distance(m_spawnPosition, m_targetPosition);
+            m_arcDuration = distance > 0f
+                          ? distance/m_velocity
                           : 0.01f;      // To avoid a possible 0-divide
-            m_effectiveArcHeight = dotDistance * m_arcHeight;
+            m_effectiveArcHeight = distance * m_arcHeight;
         }
 
         if (!m_homing)
